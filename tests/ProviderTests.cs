@@ -10,9 +10,6 @@ namespace SolnoFen.Tests
     // The four operations of ServerDataCacheServerSyncProvider, each test on a new database of its own.
     public class ProviderTests
     {
-        private static readonly DateTime Created = DateTime.UtcNow.AddHours(-2);
-        private static readonly DateTime OlderAnchor = DateTime.UtcNow.AddHours(-1);
-
         private static ServerDataCacheServerSyncProvider Provider(string catalog)
         {
             Notes.DropDatabase(catalog);
@@ -37,26 +34,11 @@ namespace SolnoFen.Tests
             Assert.Contains("Orders", refused.Message);
         }
 
-        // Uploads notes 1 and 2, then, as a client synced at OlderAnchor, edits note 1 and deletes note 2.
-        private static void UploadEditAndDelete(ServerDataCacheServerSyncProvider provider)
-        {
-            DataSet upload = new DataSet();
-            DataTable notes = Notes.Table(upload);
-            notes.Rows.Add(1, "Ann", 30, "555-0100", "1 Main Street", Created, Created);
-            notes.Rows.Add(2, "Bob", 40, "555-0101", "2 Main Street", Created, Created);
-            Assert.Empty(provider.ApplyChanges(Notes.Metadata(OlderAnchor), upload, new SyncSession()).Conflicts);
-            upload.AcceptChanges();
-            notes.Rows[0]["Author"] = "Ann Lee";
-            notes.Rows[0]["LastEditDate"] = DateTime.UtcNow.AddMinutes(-1);
-            notes.Rows[1].Delete();
-            Assert.Empty(provider.ApplyChanges(Notes.Metadata(OlderAnchor), upload, new SyncSession()).Conflicts);
-        }
-
         [Fact]
         public void UploadsAreDownloadedAsInsertsUpdatesAndDeletes()
         {
             ServerDataCacheServerSyncProvider provider = Provider("ChangesTest");
-            UploadEditAndDelete(provider);
+            Notes.UploadEditAndDelete(provider);
 
             SyncContext first = provider.GetChanges(Notes.Metadata(null), new SyncSession());
             DataRow inserted = first.DataSet.Tables["NoteInfo"].Rows.Cast<DataRow>().Single();
@@ -64,7 +46,7 @@ namespace SolnoFen.Tests
             Assert.Equal("Ann Lee", inserted["Author"]);
             Assert.IsType<DateTime>(first.NewAnchor);
 
-            DataRow[] changes = provider.GetChanges(Notes.Metadata(OlderAnchor), new SyncSession()).DataSet.Tables["NoteInfo"].Rows.Cast<DataRow>().ToArray();
+            DataRow[] changes = provider.GetChanges(Notes.Metadata(Notes.OlderAnchor), new SyncSession()).DataSet.Tables["NoteInfo"].Rows.Cast<DataRow>().ToArray();
             Assert.Equal(2, changes.Length);
             Assert.Equal(DataRowState.Modified, changes[0].RowState);
             Assert.Equal("Ann Lee", changes[0]["Author"]);
@@ -76,13 +58,13 @@ namespace SolnoFen.Tests
         public void AStaleUpdateOrDeleteIsReportedAsAConflictAndTheServerRowStays()
         {
             ServerDataCacheServerSyncProvider provider = Provider("ConflictTest");
-            UploadEditAndDelete(provider);
+            Notes.UploadEditAndDelete(provider);
             DataSet stale = new DataSet();
             DataTable notes = Notes.Table(stale);
-            Notes.Synced(notes, 1, "Ann", Created)["Author"] = "Ann Smith";
-            Notes.Synced(notes, 2, "Bob", Created).Delete();
+            Notes.Synced(notes, 1, "Ann", Notes.Created)["Author"] = "Ann Smith";
+            Notes.Synced(notes, 2, "Bob", Notes.Created).Delete();
 
-            SyncConflict[] conflicts = provider.ApplyChanges(Notes.Metadata(OlderAnchor), stale, new SyncSession()).Conflicts.ToArray();
+            SyncConflict[] conflicts = provider.ApplyChanges(Notes.Metadata(Notes.OlderAnchor), stale, new SyncSession()).Conflicts.ToArray();
             Assert.Equal(ConflictType.ServerUpdate, conflicts[0].ConflictType);
             Assert.Equal("Ann Lee", conflicts[0].ServerChange.Rows[0]["Author"]);
             Assert.Equal(ConflictType.ServerDelete, conflicts[1].ConflictType);
