@@ -16,25 +16,25 @@ namespace SolnoFen
     {
         public QUATALIABuilderServerSyncProvider()
         {
-            this.Connection = new SqlConnection(SolnoFen.Properties.Settings.Default.ServerNoteDBConnectionString);
-            SqlCommand regCommand = new SqlCommand();
-            regCommand.CommandText = "SELECT @sync_new_received_anchor = GETUTCDATE()";
-            SqlParameter regParam = new SqlParameter();
-            regParam.ParameterName = "@sync_new_received_anchor";
-            regParam.DbType = System.Data.DbType.DateTime;
-            regParam.Direction = System.Data.ParameterDirection.Output;
-            regCommand.Parameters.Add(regParam);
-            this.SelectNewAnchorCommand = regCommand;
-            SqlSyncAdapterBuilder regBuilder = new SqlSyncAdapterBuilder((System.Data.SqlClient.SqlConnection)this.Connection);
+            this.Connection = new SqlConnection(Properties.Settings.Default.ServerNoteDBConnectionString);
+            SqlCommand anchorCommand = new SqlCommand();
+            anchorCommand.CommandText = "SELECT @sync_new_received_anchor = GETUTCDATE()";
+            SqlParameter anchorParam = new SqlParameter();
+            anchorParam.ParameterName = "@sync_new_received_anchor";
+            anchorParam.DbType = DbType.DateTime;
+            anchorParam.Direction = ParameterDirection.Output;
+            anchorCommand.Parameters.Add(anchorParam);
+            this.SelectNewAnchorCommand = anchorCommand;
+            SqlSyncAdapterBuilder builder = new SqlSyncAdapterBuilder((SqlConnection)this.Connection);
             // UploadOnly makes the generated adapter apply client changes to the server without
             // selecting server changes for download.
-            regBuilder.SyncDirection = Microsoft.Synchronization.Data.SyncDirection.UploadOnly;
-            regBuilder.CreationTrackingColumn = "CreationDate";
-            regBuilder.UpdateTrackingColumn = "LastEditDate";
-            regBuilder.DeletionTrackingColumn = "DeletionDate";
-            regBuilder.TableName = "NoteInfo";
-            regBuilder.TombstoneTableName = regBuilder.TableName + "_Tombstone";
-            this.SyncAdapters.Add(regBuilder.ToSyncAdapter(true, true, false, false));
+            builder.SyncDirection = SyncDirection.UploadOnly;
+            builder.CreationTrackingColumn = "CreationDate";
+            builder.UpdateTrackingColumn = "LastEditDate";
+            builder.DeletionTrackingColumn = "DeletionDate";
+            builder.TableName = "NoteInfo";
+            builder.TombstoneTableName = builder.TableName + "_Tombstone";
+            this.SyncAdapters.Add(builder.ToSyncAdapter(true, true, false, false));
         }
     }
 }
