@@ -37,9 +37,9 @@ namespace SolnoFen
             this.InsertCommand.Parameters.Add(new SqlParameter("@Address", SqlDbType.NVarChar));
             this.InsertCommand.Parameters.Add(new SqlParameter("@LastEditDate", SqlDbType.DateTime));
             this.InsertCommand.Parameters.Add(new SqlParameter("@CreationDate", SqlDbType.DateTime));
-            SqlParameter rowCountParam2 = new SqlParameter("@sync_row_count", SqlDbType.Int);
-            rowCountParam2.Direction = ParameterDirection.Output;
-            this.InsertCommand.Parameters.Add(rowCountParam2);
+            SqlParameter insertRowCountParam = new SqlParameter("@sync_row_count", SqlDbType.Int);
+            insertRowCountParam.Direction = ParameterDirection.Output;
+            this.InsertCommand.Parameters.Add(insertRowCountParam);
             this.DeleteCommand = new SqlCommand();
             // The row is removed only when @sync_force_write is 1 or its LastEditDate is not later
             // than the client's last received anchor; with anchor 100, a server row edited at 120
@@ -50,9 +50,9 @@ namespace SolnoFen
             this.DeleteCommand.Parameters.Add(new SqlParameter("@NoteID", SqlDbType.Int));
             this.DeleteCommand.Parameters.Add(new SqlParameter("@sync_force_write", SqlDbType.Bit));
             this.DeleteCommand.Parameters.Add(new SqlParameter("@sync_last_received_anchor", SqlDbType.DateTime));
-            SqlParameter rowCountParam3 = new SqlParameter("@sync_row_count", SqlDbType.Int);
-            rowCountParam3.Direction = ParameterDirection.Output;
-            this.DeleteCommand.Parameters.Add(rowCountParam3);
+            SqlParameter deleteRowCountParam = new SqlParameter("@sync_row_count", SqlDbType.Int);
+            deleteRowCountParam.Direction = ParameterDirection.Output;
+            this.DeleteCommand.Parameters.Add(deleteRowCountParam);
             this.UpdateCommand = new SqlCommand();
             // Uses the same guard as the delete; LastEditDate is overwritten with the client's
             // value, so later download windows compare against that timestamp rather than the
@@ -68,9 +68,9 @@ namespace SolnoFen
             this.UpdateCommand.Parameters.Add(new SqlParameter("@NoteID", SqlDbType.Int));
             this.UpdateCommand.Parameters.Add(new SqlParameter("@sync_force_write", SqlDbType.Bit));
             this.UpdateCommand.Parameters.Add(new SqlParameter("@sync_last_received_anchor", SqlDbType.DateTime));
-            SqlParameter rowCountParam4 = new SqlParameter("@sync_row_count", SqlDbType.Int);
-            rowCountParam4.Direction = ParameterDirection.Output;
-            this.UpdateCommand.Parameters.Add(rowCountParam4);
+            SqlParameter updateRowCountParam = new SqlParameter("@sync_row_count", SqlDbType.Int);
+            updateRowCountParam.Direction = ParameterDirection.Output;
+            this.UpdateCommand.Parameters.Add(updateRowCountParam);
             this.SelectConflictDeletedRowsCommand = new SqlCommand();
             // Read after a failed update or delete, to show whether and when the note was deleted
             // on the server.
